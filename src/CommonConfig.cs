@@ -3,7 +3,7 @@ using System.IO;
 
 
 using ValdeVo.PDFEngine;
-using ValdeVo.PDFEngine.CPreflight;
+using static ValdeVo.PDFEngine.CPreflight;
 
 
 namespace ValdeVo.Sample
@@ -81,7 +81,7 @@ namespace ValdeVo.Sample
                 {
                     check_only = false; // implicit - please do output mode!
                 }
-                else if (option1.Equals("-o"))
+                else if (option1.Equals("-d"))
                 {
                     removexmpmetadata = true;
                 }

@@ -20,9 +20,8 @@ namespace ValdeVo.Sample
             string [] inputqueue_files = Directory.GetFiles(inputFolder);
             foreach(string file in inputqueue_files)
             {
-                // Keeps only paths holding a "." after the first character. The full path is
-                // tested, not just the file name.
-                if (File.Exists(file) && file.IndexOf(".")>0)
+                // Keeps only file names holding a "." after the first character.
+                if (File.Exists(file) && Path.GetFileName(file).IndexOf(".")>0)
                 { 
                     inputFiles.Add(file);
                     Console.WriteLine("enqueued " + file);
