@@ -410,6 +410,7 @@ namespace ValdeVo.Sample
                 public uint lastval;
                 public string destFile;
                 public string tab;
+                [MarshalAs(UnmanagedType.IUnknown)]
                 public StreamWriter logstream;
             }
             static readonly UserData userDataDefaults;
