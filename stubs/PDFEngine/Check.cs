@@ -70,7 +70,7 @@ namespace ValdeVo.PDFEngine
                 case RuleVersion:
                     Match m = Regex.Match(text, @"^%PDF-(\d+)\.(\d+)");
                     string max = MaxVersion(level);
-                    return m.Success && (m.Groups[1].Value == "1" && int.Parse(m.Groups[2].Value) <= max[2] - '0');
+                    return m.Success && m.Groups[1].Value == "1" && int.Parse(m.Groups[2].Value) <= max[2] - '0';
                 case RuleEncryption:
                     return !Regex.IsMatch(text, @"/Encrypt\b");
                 case RuleIdentification:
