@@ -72,7 +72,7 @@ namespace ValdeVo.Sample
             {
                 Console.WriteLine(cfg.error);
                 usage();
-                // exitResult is still 0 here, so a bad command line ends with exit code 0.
+                exitResult = 100;
                 Environment.Exit(exitResult);
             }
 
@@ -717,7 +717,8 @@ namespace ValdeVo.Sample
                 // always release the analysis result struture
                 PTB_PreflightRelease(idResult, IntPtr.Zero);
 
-                // release the allocated memory
+                // release the allocated memory and the string copies made by StructureToPtr
+                Marshal.DestroyStructure(p, typeof(UserData));
                 Marshal.FreeHGlobal(p);
                 // Holds the last error seen: the conversion or check result when no report was
                 // requested or it failed, otherwise the result of the last report written.
