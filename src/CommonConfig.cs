@@ -76,64 +76,64 @@ namespace ValdeVo.Sample
             // "-fC:\fonts" or "-l2b". A repeated option overwrites the earlier value.
             for (int i = 3; i < args.Length; i++)
             {
-                String option1 = args[i];
-                if (option1.Equals("-o"))
+                String option = args[i];
+                if (option.Equals("-o"))
                 {
                     check_only = false; // implicit - please do output mode!
                 }
-                else if (option1.Equals("-d"))
+                else if (option.Equals("-d"))
                 {
                     removexmpmetadata = true;
                 }
-                else if (option1.Equals("-x"))
+                else if (option.Equals("-x"))
                 {
                     xmlreport_wanted = true;
                 }
-                else if (option1.Equals("-h"))
+                else if (option.Equals("-h"))
                 {
                     htmlreport_wanted = true;
                 }
-                else if (option1.Equals("-m"))
+                else if (option.Equals("-m"))
                 {
                     mhtreport_wanted = true;
                 }
-                else if (option1.StartsWith("-l"))
+                else if (option.StartsWith("-l"))
                 {
                     // -l1b
-                    version_arg = option1.Substring(2);
+                    version_arg = option.Substring(2);
                 }
-                else if (option1.StartsWith("-f"))
+                else if (option.StartsWith("-f"))
                 {
                     // An empty value such as a bare "-f" gives an empty path, which fails the
                     // existence check.
-                    fontfolder = option1.Substring(2);
+                    fontfolder = option.Substring(2);
                     if (!Directory.Exists(fontfolder))
                     {
                         error = "the given fontfolder is not usable: " + fontfolder;
                         return;
                     }
                 }
-                else if (option1.StartsWith("-c"))
+                else if (option.StartsWith("-c"))
                 {
-                    fontcachefolder = option1.Substring(2);
+                    fontcachefolder = option.Substring(2);
                     if (!Directory.Exists(fontcachefolder))
                     {
                         error = "the given fontcachefolder is not usable: " + fontcachefolder;
                         return;
                     }
                 }
-                else if (option1.StartsWith("-s"))
+                else if (option.StartsWith("-s"))
                 {
-                    substitutefile = option1.Substring(2);
+                    substitutefile = option.Substring(2);
                     if (!System.IO.File.Exists(substitutefile))
                     {
                         error = "the given substitutefile is not usable: " + substitutefile;
                         return;
                     }
                 }
-                else if (option1.StartsWith("-i"))
+                else if (option.StartsWith("-i"))
                 {
-                    outputintentfile = option1.Substring(2);
+                    outputintentfile = option.Substring(2);
                     if (!System.IO.File.Exists(outputintentfile))
                     {
                         error = "the given outputintentfile is not usable: " + outputintentfile;
@@ -143,7 +143,7 @@ namespace ValdeVo.Sample
                 else
                 {
                     // Any argument after the third that matches no option ends parsing.
-                    error = "invalid option: " + option1;
+                    error = "invalid option: " + option;
                     return;
                 }
             }
