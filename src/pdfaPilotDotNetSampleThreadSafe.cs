@@ -242,25 +242,25 @@ namespace ValdeVo.Sample
 
                     // Output names use only the base name, so inputs with the same name and
                     // different extensions write to the same output files.
-                    string f2 = Path.GetFileNameWithoutExtension(f);
+                    string basename = Path.GetFileNameWithoutExtension(f);
                     // A null destination means check only; doProcessFile uses an empty or null
                     // saveasfile to choose checking over conversion.
-                    string s1 = cfg.check_only ? null : Path.Combine(cfg.outputFolder, f2 + ".pdf");
-                    string s2 = !cfg.xmlreport_wanted ? null : Path.Combine(cfg.outputFolder, f2 + ".xml");
-                    string s3 = !cfg.htmlreport_wanted ? null : Path.Combine(cfg.outputFolder, f2 + ".html");
-                    string s4 = !cfg.mhtreport_wanted ? null : Path.Combine(cfg.outputFolder, f2 + ".mht");
-                    string s0 = Path.Combine(cfg.outputFolder, f2 + ".log");
+                    string saveasfile = cfg.check_only ? null : Path.Combine(cfg.outputFolder, basename + ".pdf");
+                    string xmlfile = !cfg.xmlreport_wanted ? null : Path.Combine(cfg.outputFolder, basename + ".xml");
+                    string htmlfile = !cfg.htmlreport_wanted ? null : Path.Combine(cfg.outputFolder, basename + ".html");
+                    string mhtfile = !cfg.mhtreport_wanted ? null : Path.Combine(cfg.outputFolder, basename + ".mht");
+                    string logfile = Path.Combine(cfg.outputFolder, basename + ".log");
 
                     UserData userData = new UserData();
-                    userData.destFile = s1;
+                    userData.destFile = saveasfile;
                     userData.lastval = 0;
                     userData.tab = "";
                     try
                     {
                         // A failure to create the log file is caught below and skips only this
                         // file; the finally block closes whatever stream was opened.
-                        userData.logstream = new StreamWriter(s0);
-                        doProcessFile(f, s2, s3, s4, s1, cfg, userData);
+                        userData.logstream = new StreamWriter(logfile);
+                        doProcessFile(f, xmlfile, htmlfile, mhtfile, saveasfile, cfg, userData);
                     }
                     catch (Exception ex)
                     {
@@ -762,12 +762,12 @@ namespace ValdeVo.Sample
             /// The per-file log write takes no lock because each stream belongs to one worker and
             /// one file at a time.
             /// </summary>
-            private static void SynchronizedConsoleLog2(string p, StreamWriter streamWriter)
+            private static void SynchronizedConsoleLog2(string msg, StreamWriter streamWriter)
             {
-                SynchronizedConsoleLog(p);
+                SynchronizedConsoleLog(msg);
                 if (streamWriter != null)
                 {
-                    streamWriter.WriteLine(p);
+                    streamWriter.WriteLine(msg);
                 }
             }
         }
