@@ -304,8 +304,7 @@ namespace ValdeVo.Sample
                 // engine supplies.
                 if (pName == "test")
                 {
-                    string valueStr = "100";
-                    PDFEngine.CPreflight.PTB_PRCSetDynParamValueString(idParam, valueStr);
+                    PDFEngine.CPreflight.PTB_PRCSetDynParamValueString(idParam, "100");
                 }
             }
             public static void listDynParamCB(TDynParamID idParam, IntPtr userData)
